@@ -279,6 +279,8 @@ public class BallObject : MonoBehaviour
         lastShotData = shot;
 
         positionStarted = transform.position;
+        // The aimed line runs along the ball's facing, which GameManager turns toward the aim.
+        positionAimed = transform.position + transform.forward;
 
         ToggleBallFrozen(true);
 
@@ -309,7 +311,7 @@ public class BallObject : MonoBehaviour
         float verticalLaunchAngle = Mathf.Min(Mathf.Max(lastShotData.verticalLaunchAngle, 1f), 45f);
         float horizontalLaunchAngle = lastShotData.horizontalLaunchAngle;
         float spinSpeed = lastShotData.spinSpeed;
-        Vector3 spinAxis = lastShotData.spinAxis;
+        float spinAxis = lastShotData.spinAxis;
 
         ballPhysics.ApplyInitialShotForce(ballSpeed, verticalLaunchAngle, horizontalLaunchAngle, spinSpeed, spinAxis);
     }
@@ -428,8 +430,6 @@ public class BallObject : MonoBehaviour
             // after Reset.
             ballData.roll = Vector3.Distance(positionLanded, shotEnded ? positionEnded : transform.position);
         }
-        // positionAimed has no setter call in this class, so lateral is measured against whatever
-        // value it holds.
         ballData.lateral = CalculateLateralDistance(positionStarted, positionAimed, transform.position);
 
         float y = transform.position.y - positionStarted.y;

@@ -776,7 +776,7 @@ public class GameInformation : MonoBehaviour
 		}
 		activePlayerClub.text = activePlayer.clubs[activePlayer.currentClub].name;
 
-		if (activeGameMode.gameMode == GameModes.RangeGame)
+		if (activeGameMode.gameMode == GameModes.Range)
 		{
 			activePlayerScore.text = ((GameModeRange)activeGameMode).shotCount.ToString();
 		}

@@ -92,6 +92,7 @@ public class GameManager : MonoBehaviour
     }
 
     uiGameInformation.onGameExit += OnGameExit;
+    uiGameInformation.onScoreCardOpen += OnScoreCardOpen;
     uiGameInformation.onSwipedShot += OnSwipedShot;
     uiGameInformation.onMapClick += OnMapClick;
     uiGameInformation.onMapShiftClick += OnMapShiftClick;
@@ -348,6 +349,8 @@ public class GameManager : MonoBehaviour
       {
         activeGameMode.displayUnits = ZENTAVEXDisplayUnits.Metric;
       }
+      uiGameInformation.displayUnits = activeGameMode.displayUnits;
+      activeGameMode.puttingEnabled = setupData.puttingEnabled;
       if (setupData.shotsPerRound != null)
       {
         activeGameMode.shotsPerRound = (int)setupData.shotsPerRound;

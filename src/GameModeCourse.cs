@@ -136,7 +136,7 @@ public class GameModeCourse : GameModeBase
         // Straight-line tee-to-hole distance in local coordinates, not the playing length.
         float dist = Vector3.Distance(hole.teeLocalPosition, hole.holeLocalPosition);
 
-        if (displayUnits == Units.DisplayUnits.YARDS)
+        if (displayUnits == ZENTAVEXDisplayUnits.Imperial)
         {
             return $"{Mathf.Round(dist * ZENTAVEXUnitConversions.YardsInMeter)} yd";
         }

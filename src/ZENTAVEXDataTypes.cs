@@ -77,6 +77,24 @@ public class LaunchMonitorData {
     public string statusText;
 }
 
+public enum ControlCommand {
+    AimLeft,
+    AimRight,
+    DistanceIncrease,
+    DistanceDecrease,
+    ClubUp,
+    ClubDown,
+    Drop,
+    ReHit,
+    Mulligan
+}
+
+public enum ControlDataState {
+    Up,
+    Down,
+    Pressed
+}
+
 [System.Serializable]
 public class ControlData {
     public ControlCommand command;

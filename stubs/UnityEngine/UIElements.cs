@@ -1,0 +1,334 @@
+// Stand-in for Unity's UI Toolkit elements: VisualElement, Label, Button, queries, inline styles and events (no layout, no drawing).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace UnityEngine.UIElements
+{
+    public delegate void EventCallback<in TEventType>(TEventType evt);
+    public delegate void EventCallback<in TEventType, in TCallbackArgs>(TEventType evt, TCallbackArgs userArgs);
+
+    public class VisualElement
+    {
+        readonly List<VisualElement> children = new List<VisualElement>();
+        readonly List<string> classes = new List<string>();
+        readonly List<(Type type, Action<EventBase> call)> callbacks = new List<(Type, Action<EventBase>)>();
+        internal UIDocument document; // set on a UIDocument's root element
+
+        public string name { get; set; }
+        public IStyle style { get; } = new InlineStyle();
+        public VisualElement parent { get; private set; }
+        public int childCount => children.Count;
+        public VisualElement this[int index] => children[index];
+        public Hierarchy hierarchy => new Hierarchy(this);
+        public IEnumerable<VisualElement> Children() => children;
+
+        public void Add(VisualElement child)
+        {
+            child.RemoveFromHierarchy();
+            child.parent = this;
+            children.Add(child);
+        }
+
+        public void Remove(VisualElement child)
+        {
+            if (children.Remove(child)) child.parent = null;
+        }
+
+        public void RemoveFromHierarchy() => parent?.Remove(this);
+
+        public void Clear()
+        {
+            foreach (var child in children) child.parent = null;
+            children.Clear();
+        }
+
+        public void AddToClassList(string className)
+        {
+            if (!classes.Contains(className)) classes.Add(className);
+        }
+
+        public void RemoveFromClassList(string className) => classes.Remove(className);
+        public bool ClassListContains(string className) => classes.Contains(className);
+
+        /// <summary>No layout engine: the size is the inline width and height, in pixels or a percentage of the parent's; a document's root fills the screen.</summary>
+        public Rect contentRect => new Rect(0, 0, Size(style.width, true), Size(style.height, false));
+
+        float Size(StyleLength length, bool horizontal)
+        {
+            float outer = parent != null ? (horizontal ? parent.contentRect.width : parent.contentRect.height) : horizontal ? Screen.width : Screen.height;
+            if (length.keyword != StyleKeyword.Undefined) return document != null ? outer : 0;
+            return length.value.unit == LengthUnit.Percent ? length.value.value / 100 * outer : length.value.value;
+        }
+
+        /// <summary>Where the element's top-left corner is on the panel: the sum of its and its ancestors' left and top.</summary>
+        internal Vector3 panelOffset
+        {
+            get
+            {
+                float x = 0, y = 0;
+                for (var element = this; element != null; element = element.parent)
+                {
+                    if (element.style.left.keyword == StyleKeyword.Undefined) x += element.style.left.value.value;
+                    if (element.style.top.keyword == StyleKeyword.Undefined) y += element.style.top.value.value;
+                }
+                return new Vector3(x, y, 0);
+            }
+        }
+
+        public T Q<T>(string name = null, string className = null) where T : VisualElement => Query<T>(name, className).First();
+        public VisualElement Q(string name = null, string className = null) => Q<VisualElement>(name, className);
+        public UQueryBuilder<T> Query<T>(string name = null, string className = null) where T : VisualElement => new UQueryBuilder<T>(this, name, className);
+
+        internal IEnumerable<VisualElement> DepthFirst() => new[] { this }.Concat(children.SelectMany(child => child.DepthFirst()));
+
+        public void RegisterCallback<TEventType>(EventCallback<TEventType> callback) where TEventType : EventBase<TEventType>, new() =>
+            callbacks.Add((typeof(TEventType), evt => callback((TEventType)evt)));
+
+        public void RegisterCallback<TEventType, TUserArgsType>(EventCallback<TEventType, TUserArgsType> callback, TUserArgsType userArgs)
+            where TEventType : EventBase<TEventType>, new() =>
+            callbacks.Add((typeof(TEventType), evt => callback((TEventType)evt, userArgs)));
+
+        /// <summary>On an enabled UIDocument's panel with a PanelSettings, and neither it nor an ancestor has display None.</summary>
+        internal bool shown
+        {
+            get
+            {
+                for (var element = this; ; element = element.parent)
+                {
+                    if (element.style.display == DisplayStyle.None) return false;
+                    if (element.parent == null) return element.document != null && element.document.panelSettings != null && element.document.isActiveAndEnabled;
+                }
+            }
+        }
+
+        /// <summary>The event reaches this element's callbacks, then its ancestors' (it bubbles) until one stops it; an exception is logged.</summary>
+        internal void Dispatch(EventBase evt)
+        {
+            evt.target = this;
+            for (var element = this; element != null && !evt.stopped; element = element.parent)
+            {
+                evt.currentTarget = element;
+                foreach (var (type, call) in element.callbacks.ToArray())
+                    if (type == evt.GetType()) Guard(() => call(evt));
+                Guard(() => element.DefaultAction(evt));
+            }
+        }
+
+        internal static void Guard(Action action)
+        {
+            try { action(); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
+
+        internal virtual void DefaultAction(EventBase evt) { }
+
+        public struct Hierarchy
+        {
+            readonly VisualElement owner;
+            internal Hierarchy(VisualElement owner) { this.owner = owner; }
+            public VisualElement parent => owner.parent;
+            public int childCount => owner.childCount;
+            public VisualElement this[int index] => owner[index];
+            public void Add(VisualElement child) => owner.Add(child);
+            public void Clear() => owner.Clear();
+            public IEnumerable<VisualElement> Children() => owner.Children();
+        }
+    }
+
+    /// <summary>Matches the element itself and its descendants, depth first, by type, name and class.</summary>
+    public struct UQueryBuilder<T> where T : VisualElement
+    {
+        readonly VisualElement root;
+        readonly string name, className;
+
+        public UQueryBuilder(VisualElement root, string name, string className)
+        {
+            this.root = root;
+            this.name = name;
+            this.className = className;
+        }
+
+        IEnumerable<T> Matches()
+        {
+            string wantedName = name, wantedClass = className;
+            return root.DepthFirst().OfType<T>().Where(e => (wantedName == null || e.name == wantedName) && (wantedClass == null || e.ClassListContains(wantedClass)));
+        }
+
+        public List<T> ToList() => Matches().ToList();
+        public T First() => Matches().FirstOrDefault();
+        public void ForEach(Action<T> action) => ToList().ForEach(action);
+    }
+
+    public class TemplateContainer : VisualElement { }
+
+    public class TextElement : VisualElement
+    {
+        public virtual string text { get; set; } = "";
+    }
+
+    public class Label : TextElement
+    {
+        public Label() { }
+        public Label(string text) { this.text = text; }
+    }
+
+    public class Button : TextElement
+    {
+        public event Action clicked;
+
+        public Button() { }
+        public Button(Action clickEvent) { clicked += clickEvent; }
+
+        /// <summary>A click raises clicked; like Unity's Clickable, the button keeps pointer presses from bubbling past it.</summary>
+        internal override void DefaultAction(EventBase evt)
+        {
+            if (evt is ClickEvent) clicked?.Invoke();
+            else if (evt is PointerDownEvent || evt is PointerUpEvent) evt.StopPropagation();
+        }
+    }
+
+    public abstract class EventBase
+    {
+        internal bool stopped;
+        internal Vector3 point;
+        public VisualElement target { get; internal set; }
+        public VisualElement currentTarget { get; internal set; }
+        public void StopPropagation() => stopped = true;
+    }
+
+    public abstract class EventBase<T> : EventBase where T : EventBase<T>, new() { }
+
+    public abstract class PointerEventBase<T> : EventBase<T> where T : PointerEventBase<T>, new()
+    {
+        /// <summary>In panel coordinates.</summary>
+        public Vector3 position => point;
+        /// <summary>Relative to the element whose callback runs.</summary>
+        public Vector3 localPosition => point - (currentTarget ?? target).panelOffset;
+    }
+
+    public sealed class ClickEvent : PointerEventBase<ClickEvent> { }
+    public sealed class PointerDownEvent : PointerEventBase<PointerDownEvent> { }
+    public sealed class PointerMoveEvent : PointerEventBase<PointerMoveEvent> { }
+    public sealed class PointerUpEvent : PointerEventBase<PointerUpEvent> { }
+    public sealed class TransitionEndEvent : EventBase<TransitionEndEvent> { }
+
+    public enum StyleKeyword { Undefined, Null, Auto, None, Initial }
+    public enum DisplayStyle { Flex, None }
+    public enum LengthUnit { Pixel, Percent }
+
+    /// <summary>The inline style: a property not set reads as StyleKeyword.Null.</summary>
+    public interface IStyle
+    {
+        StyleEnum<DisplayStyle> display { get; set; }
+        StyleFloat opacity { get; set; }
+        StyleLength left { get; set; }
+        StyleLength top { get; set; }
+        StyleLength width { get; set; }
+        StyleLength height { get; set; }
+        StyleBackground backgroundImage { get; set; }
+    }
+
+    sealed class InlineStyle : IStyle
+    {
+        public StyleEnum<DisplayStyle> display { get; set; } = StyleKeyword.Null;
+        public StyleFloat opacity { get; set; } = StyleKeyword.Null;
+        public StyleLength left { get; set; } = StyleKeyword.Null;
+        public StyleLength top { get; set; } = StyleKeyword.Null;
+        public StyleLength width { get; set; } = StyleKeyword.Null;
+        public StyleLength height { get; set; } = StyleKeyword.Null;
+        public StyleBackground backgroundImage { get; set; } = StyleKeyword.Null;
+    }
+
+    public struct StyleEnum<T> : IEquatable<StyleEnum<T>> where T : struct, IConvertible
+    {
+        public T value;
+        public StyleKeyword keyword;
+
+        public StyleEnum(T v) { value = v; keyword = StyleKeyword.Undefined; }
+        public StyleEnum(StyleKeyword keyword) { value = default; this.keyword = keyword; }
+
+        public static implicit operator StyleEnum<T>(T v) => new StyleEnum<T>(v);
+        public static implicit operator StyleEnum<T>(StyleKeyword keyword) => new StyleEnum<T>(keyword);
+        public static bool operator ==(StyleEnum<T> a, StyleEnum<T> b) => a.keyword == b.keyword && EqualityComparer<T>.Default.Equals(a.value, b.value);
+        public static bool operator !=(StyleEnum<T> a, StyleEnum<T> b) => !(a == b);
+        public bool Equals(StyleEnum<T> other) => this == other;
+        public override bool Equals(object obj) => obj is StyleEnum<T> other && this == other;
+        public override int GetHashCode() => HashCode.Combine(value, keyword);
+        public override string ToString() => keyword == StyleKeyword.Undefined ? value.ToString() : keyword.ToString();
+    }
+
+    public struct StyleFloat : IEquatable<StyleFloat>
+    {
+        public float value;
+        public StyleKeyword keyword;
+
+        public StyleFloat(float v) { value = v; keyword = StyleKeyword.Undefined; }
+        public StyleFloat(StyleKeyword keyword) { value = 0; this.keyword = keyword; }
+
+        public static implicit operator StyleFloat(float v) => new StyleFloat(v);
+        public static implicit operator StyleFloat(StyleKeyword keyword) => new StyleFloat(keyword);
+        public static bool operator ==(StyleFloat a, StyleFloat b) => a.keyword == b.keyword && a.value == b.value;
+        public static bool operator !=(StyleFloat a, StyleFloat b) => !(a == b);
+        public bool Equals(StyleFloat other) => this == other;
+        public override bool Equals(object obj) => obj is StyleFloat other && this == other;
+        public override int GetHashCode() => HashCode.Combine(value, keyword);
+        public override string ToString() => keyword == StyleKeyword.Undefined ? value.ToString(CultureInfo.InvariantCulture) : keyword.ToString();
+    }
+
+    public struct Length : IEquatable<Length>
+    {
+        public float value;
+        public LengthUnit unit;
+
+        public Length(float value, LengthUnit unit = LengthUnit.Pixel) { this.value = value; this.unit = unit; }
+        public static Length Percent(float value) => new Length(value, LengthUnit.Percent);
+
+        public static implicit operator Length(float value) => new Length(value);
+        public static bool operator ==(Length a, Length b) => a.value == b.value && a.unit == b.unit;
+        public static bool operator !=(Length a, Length b) => !(a == b);
+        public bool Equals(Length other) => this == other;
+        public override bool Equals(object obj) => obj is Length other && this == other;
+        public override int GetHashCode() => HashCode.Combine(value, unit);
+        public override string ToString() => value.ToString(CultureInfo.InvariantCulture) + (unit == LengthUnit.Percent ? "%" : "px");
+    }
+
+    public struct StyleLength : IEquatable<StyleLength>
+    {
+        public Length value;
+        public StyleKeyword keyword;
+
+        public StyleLength(float v) : this(new Length(v)) { }
+        public StyleLength(Length v) { value = v; keyword = StyleKeyword.Undefined; }
+        public StyleLength(StyleKeyword keyword) { value = default; this.keyword = keyword; }
+
+        public static implicit operator StyleLength(float v) => new StyleLength(v);
+        public static implicit operator StyleLength(Length v) => new StyleLength(v);
+        public static implicit operator StyleLength(StyleKeyword keyword) => new StyleLength(keyword);
+        public static bool operator ==(StyleLength a, StyleLength b) => a.keyword == b.keyword && a.value == b.value;
+        public static bool operator !=(StyleLength a, StyleLength b) => !(a == b);
+        public bool Equals(StyleLength other) => this == other;
+        public override bool Equals(object obj) => obj is StyleLength other && this == other;
+        public override int GetHashCode() => HashCode.Combine(value, keyword);
+        public override string ToString() => keyword == StyleKeyword.Undefined ? value.ToString() : keyword.ToString();
+    }
+
+    public struct Background
+    {
+        public RenderTexture renderTexture;
+        public static Background FromRenderTexture(RenderTexture t) => new Background { renderTexture = t };
+    }
+
+    public struct StyleBackground
+    {
+        public Background value;
+        public StyleKeyword keyword;
+
+        public StyleBackground(Background v) { value = v; keyword = StyleKeyword.Undefined; }
+        public StyleBackground(StyleKeyword keyword) { value = default; this.keyword = keyword; }
+
+        public static implicit operator StyleBackground(Background v) => new StyleBackground(v);
+        public static implicit operator StyleBackground(StyleKeyword keyword) => new StyleBackground(keyword);
+    }
+}
