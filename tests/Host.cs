@@ -8,6 +8,10 @@ using System.Threading;
 using GarleTra;
 using UnityEngine;
 using UnityEngine.UIElements;
+using Xunit;
+
+// The stand-in's world is static: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
 /// Builds the game as the start does and plays its host: the parent program over IPC (or the mobile
@@ -49,7 +53,22 @@ sealed class Host : IDisposable
     public static string ShotJson(float speed, float vla, float hla = 0, float spin = 2500, float axis = 0) =>
         FormattableString.Invariant($"{{\"ballSpeed\":{speed},\"verticalLaunchAngle\":{vla},\"horizontalLaunchAngle\":{hla},\"spinSpeed\":{spin},\"spinAxis\":{axis}}}");
 
-    public void Send(string type, string field, string json) => writer.WriteLine($"{{\"type\":\"{type}\",\"{field}\":{json}}}");
+    /// <summary>Writes a line as the parent program, and gives the server a moment to take it in.</summary>
+    public void Send(string type, string field, string json)
+    {
+        writer.WriteLine($"{{\"type\":\"{type}\",\"{field}\":{json}}}");
+        Thread.Sleep(20);
+    }
+
+    /// <summary>Runs frames in real time until the condition holds, for work off the main thread.</summary>
+    public static void RealTimeUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 500 && !done(); i++)
+        {
+            StandIn.Frame();
+            Thread.Sleep(5);
+        }
+    }
 
     /// <summary>Sets up a game over IPC and waits until it is ready.</summary>
     public void Setup(GameModes mode, string bundle, string units = "imperial", int players = 1, string extra = "")

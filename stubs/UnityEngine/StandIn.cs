@@ -60,6 +60,8 @@ namespace UnityEngine
             Physics.Reset();
             platform = RuntimePlatform.WindowsPlayer;
             isEditor = false;
+            Screen.width = 1920;
+            Screen.height = 1080;
             androidCalls.Clear();
             AssetBundle.loaded.Clear();
             Resources.cache.Clear();
