@@ -38,7 +38,7 @@ sealed class Host : IDisposable
         client = new TcpClient("127.0.0.1", game.GetComponent<IpcServer>().port);
         writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false)) { NewLine = "\n", AutoFlush = true };
         var reader = new StreamReader(client.GetStream());
-        new Thread(() => { try { for (string line; (line = reader.ReadLine()) != null;) lines.Add(line); } catch (IOException) { } }) { IsBackground = true }.Start();
+        new Thread(() => { try { for (string line; (line = reader.ReadLine()) != null;) lines.Add(line); } catch (Exception) { } }) { IsBackground = true }.Start();
     }
 
     public static string Bundle(string name) => Path.Combine(AppContext.BaseDirectory, "bundles", name);
@@ -102,6 +102,9 @@ sealed class Host : IDisposable
     public VisualElement Panel => game.uiGameInformation.GetComponent<UIDocument>().rootVisualElement;
 
     public string Text(string name) => Panel.Q<TextElement>(name).text;
+
+    /// <summary>The score to par as the panel and the score card show it.</summary>
+    public static string ToPar(int score) => score == 0 ? "E" : score.ToString("+0;-0");
 
     public static bool Shown(VisualElement element) => element.style.display != DisplayStyle.None;
 

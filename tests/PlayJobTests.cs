@@ -90,11 +90,10 @@ public class PlayJobTests
         Assert.Equal((2, new Vector3(100, 0.06f, 0)), (mode.currentHole, host.game.golfBall.transform.position));
         host.Shoot(Approach);
         var p2 = mode.GetActivePlayer();
-        Assert.Equal(p2.runningScore == 0 ? "E" : $"{p2.runningScore:+0;-0}", host.Text("activePlayerScore"));
+        Assert.Equal(Host.ToPar(p2.runningScore), host.Text("activePlayerScore"));
         host.Shoot(Approach);
         Assert.True(Host.Shown(host.game.uiScoreCard.GetComponent<UIDocument>().rootVisualElement.Q("scoreCard")));
-        var toPar = p1.runningScore == 0 ? "E" : $"{p1.runningScore:+0;-0}";
-        Assert.Equal($"Player 1 {p1.scorecard[0]} {p1.scorecard[1]} {p1.score} {toPar}", ScoreRows(host)[0]);
+        Assert.Equal($"Player 1 {p1.scorecard[0]} {p1.scorecard[1]} {p1.score} {Host.ToPar(p1.runningScore)}", ScoreRows(host)[0]);
         Assert.Equal(p1.scorecard[0] - 4 + p1.scorecard[1] - 3, p1.runningScore);
     }
 
