@@ -7,22 +7,21 @@ using UnityEngine;
 public class BallPhysics : MonoBehaviour
 {
     // A ball by the Rules of Golf: 45.93 g, 42.67 mm across.
-    public const float BallMass = 0.04593f;
-    public const float BallRadius = 0.021335f;
-    public const float SeaLevelAirDensity = 1.225f;
+    private const float BallMass = 0.04593f;
+    private const float BallRadius = 0.021335f;
+    private const float SeaLevelAirDensity = 1.225f;
     private const float RpmToRadiansPerSecond = 2f * Mathf.PI / 60f;
     // Share of the spin lost per second of flight.
     private const float SpinDecayRate = 0.02f;
     // The part of the rolling slowdown that grows with speed, per second.
     private const float GrassDragPerSecond = 0.2f;
 
-    public float elevation;
-    public float airDensity = SeaLevelAirDensity;
-    public BallAerodynamics aerodynamics;
-    public bool inFlight;
-    public bool hasLanded;
-    public bool isGrounded;
-    public string landingSurface = CourseSurface.Unknown;
+    private float airDensity = SeaLevelAirDensity;
+    private BallAerodynamics aerodynamics;
+    private bool inFlight;
+    private bool hasLanded;
+    private bool isGrounded;
+    private string landingSurface = CourseSurface.Unknown;
 
     private Rigidbody rb;
     private BallObject ball;
@@ -59,7 +58,6 @@ public class BallPhysics : MonoBehaviour
     /// <param name="elevation">Metres above sea level</param>
     public void UpdatePhysics(float elevation)
     {
-        this.elevation = elevation;
         airDensity = SeaLevelAirDensity * Mathf.Pow(Mathf.Max(1f - 2.25577e-5f * elevation, 0f), 4.25588f);
     }
 
@@ -206,7 +204,7 @@ public class BallPhysics : MonoBehaviour
     /// </summary>
     /// <param name="surface">A CourseSurface value</param>
     /// <returns>Deceleration in m/s²</returns>
-    public static float RollingResistance(string surface)
+    private static float RollingResistance(string surface)
     {
         if (surface == CourseSurface.Green) return 0.33f;
         if (surface == CourseSurface.Fringe) return 0.7f;
@@ -224,7 +222,7 @@ public class BallPhysics : MonoBehaviour
     /// <param name="speed">Metres per second</param>
     /// <param name="spinRpm">Revolutions per minute</param>
     /// <returns>The spin factor</returns>
-    public static float SpinFactor(float speed, float spinRpm)
+    private static float SpinFactor(float speed, float spinRpm)
     {
         return speed > 0.1f ? Mathf.Abs(spinRpm) * RpmToRadiansPerSecond * BallRadius / speed : 0f;
     }
@@ -236,7 +234,7 @@ public class BallPhysics : MonoBehaviour
     /// </summary>
     /// <param name="spinFactor">S = ωr / v</param>
     /// <returns>Cl</returns>
-    public static float LiftCoefficient(float spinFactor)
+    private static float LiftCoefficient(float spinFactor)
     {
         return spinFactor / (0.4f + 1.75f * spinFactor);
     }
@@ -247,7 +245,7 @@ public class BallPhysics : MonoBehaviour
     /// </summary>
     /// <param name="spinFactor">S = ωr / v</param>
     /// <returns>Cd</returns>
-    public static float DragCoefficient(float spinFactor)
+    private static float DragCoefficient(float spinFactor)
     {
         return 0.24f + 0.2f * spinFactor;
     }

@@ -150,8 +150,7 @@ namespace GarleTra
             while (received.TryDequeue(out string line))
             {
                 if (string.IsNullOrWhiteSpace(line)) continue;
-                try { Dispatch(line); }
-                catch (Exception e) { Debug.LogException(e); } // a failing callback doesn't stop the rest
+                Dispatch(line);
             }
         }
 

@@ -1,15 +1,15 @@
 // Stand-in for Unity's Camera, Screen, Texture and RenderTexture: projection and point conversions, no rendering.
 namespace UnityEngine
 {
-    public enum TransparencySortMode { Default, Perspective, Orthographic, CustomAxis }
+    public enum TransparencySortMode { CustomAxis = 3 }
 
     public class Camera : Behaviour
     {
         Matrix4x4? customProjection;
 
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
+        public float fieldOfView { get; } = 60f;
+        public float nearClipPlane { get; } = 0.3f;
+        public float farClipPlane { get; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public RenderTexture targetTexture { get; set; }

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -42,8 +41,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public override string ToString() => name;
     }
 
     public class ScriptableObject : Object
@@ -56,8 +53,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal Scene scene;
         bool active = true;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) : this(name, true) { }
 
@@ -72,7 +67,6 @@ namespace UnityEngine
 
         public Transform transform { get; }
         public int layer { get; set; }
-        public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         internal bool inWorld => scene.IsValid();
 

@@ -11,7 +11,7 @@ namespace UnityEngine.InputSystem
     public class Keyboard
     {
         static Keyboard keyboard = new Keyboard();
-        readonly Dictionary<Key, KeyControl> keys = Enum.GetValues(typeof(Key)).Cast<Key>().Skip(1).ToDictionary(k => k, k => new KeyControl(k));
+        readonly Dictionary<Key, KeyControl> keys = Enum.GetValues(typeof(Key)).Cast<Key>().Skip(1).ToDictionary(k => k, k => new KeyControl());
         readonly List<(Key key, bool down)> queued = new List<(Key, bool)>();
 
         public static Keyboard current => keyboard;
@@ -29,10 +29,6 @@ namespace UnityEngine.InputSystem
         public KeyControl vKey => keys[Key.V];
         public KeyControl leftShiftKey => keys[Key.LeftShift];
         public KeyControl rightShiftKey => keys[Key.RightShift];
-        public KeyControl upArrowKey => keys[Key.UpArrow];
-        public KeyControl downArrowKey => keys[Key.DownArrow];
-        public KeyControl leftArrowKey => keys[Key.LeftArrow];
-        public KeyControl rightArrowKey => keys[Key.RightArrow];
 
         /// <summary>A key going down or up, applied at the next frame's start.</summary>
         internal static void Queue(Key key, bool down) => keyboard.queued.Add((key, down));
@@ -40,11 +36,11 @@ namespace UnityEngine.InputSystem
         /// <summary>Applies the key changes queued since the last frame, then updates the actions of the enabled maps.</summary>
         internal static void BeginFrame()
         {
-            foreach (var control in keyboard.keys.Values) control.pressedThisFrame = control.releasedThisFrame = false;
+            foreach (var control in keyboard.keys.Values) control.pressedThisFrame = false;
             foreach (var (key, down) in keyboard.queued) keyboard.keys[key].Set(down);
             keyboard.queued.Clear();
             foreach (var map in InputActionMap.enabledMaps.ToArray())
-                foreach (var action in map.actionList.ToArray()) action.Update(true);
+                foreach (var action in map.actionList.ToArray()) action.Update();
         }
 
         internal static void Reset()
@@ -54,7 +50,7 @@ namespace UnityEngine.InputSystem
         }
     }
 
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Value = 0, PassThrough = 2 }
 
     public class PlayerInput : MonoBehaviour
     {
@@ -65,7 +61,6 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : ScriptableObject
     {
         internal readonly List<InputActionMap> mapList = new List<InputActionMap>();
-        public IReadOnlyList<InputActionMap> actionMaps => mapList;
     }
 
     public sealed class InputActionMap
@@ -77,18 +72,10 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public bool enabled => enabledMaps.Contains(this);
-        public IReadOnlyList<InputAction> actions => actionList;
 
         public void Enable()
         {
             if (!enabled) enabledMaps.Add(this);
-        }
-
-        /// <summary>An action still actuated is canceled.</summary>
-        public void Disable()
-        {
-            if (!enabledMaps.Remove(this)) return;
-            foreach (var action in actionList) action.Update(false);
         }
     }
 
@@ -123,9 +110,9 @@ namespace UnityEngine.InputSystem
         }
 
         /// <summary>performed with the new value when it changes, canceled when it returns to zero (PassThrough: always performed).</summary>
-        internal void Update(bool enabled)
+        internal void Update()
         {
-            var next = enabled ? Read() : Vector2.zero;
+            var next = Read();
             if (next.x == value.x && next.y == value.y) return;
             value = next;
             var context = new CallbackContext(this, value);
@@ -178,7 +165,7 @@ namespace UnityEngine.InputSystem
             internal CompositeSyntax(List<(string, Key)> parts) { this.parts = parts; }
 
             /// <summary>Binds a part to a keyboard path such as "&lt;Keyboard&gt;/upArrow".</summary>
-            public CompositeSyntax With(string name, string binding, string groups = null, string processors = null)
+            public CompositeSyntax With(string name, string binding)
             {
                 if (!new[] { "up", "down", "left", "right" }.Contains(name.ToLowerInvariant())) throw new ArgumentException($"No part '{name}' in a 2DVector composite");
                 const string prefix = "<Keyboard>/";
@@ -197,22 +184,19 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class KeyControl
     {
-        internal bool pressedThisFrame, releasedThisFrame;
+        internal bool pressedThisFrame;
 
-        internal KeyControl(Key key) { keyCode = key; }
+        internal KeyControl() { }
 
-        public Key keyCode { get; }
         public bool isPressed { get; private set; }
         /// <summary>The key went down in the changes applied at this frame's start (even if it went up again).</summary>
         public bool wasPressedThisFrame => pressedThisFrame;
-        public bool wasReleasedThisFrame => releasedThisFrame;
 
         internal void Set(bool down)
         {
             if (down == isPressed) return;
             isPressed = down;
             if (down) pressedThisFrame = true;
-            else releasedThisFrame = true;
         }
     }
 }

@@ -7,13 +7,12 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
         static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
-        readonly CancellationTokenSource cancel = new CancellationTokenSource();
-        Task<(Result result, string error, long code, byte[] body)> download;
+        Task<(Result result, string error, byte[] body)> download;
         bool finished;
         Result outcome;
 
@@ -26,7 +25,6 @@ namespace UnityEngine.Networking
         public string url { get; }
         public string method { get; }
         public DownloadHandler downloadHandler { get; set; }
-        public long responseCode { get; private set; }
         public string error { get; private set; }
         public Result result => isDone ? outcome : Result.InProgress;
 
@@ -38,7 +36,7 @@ namespace UnityEngine.Networking
                 if (finished || download == null || !download.IsCompleted) return finished;
                 finished = true;
                 var ended = download.Result;
-                (outcome, error, responseCode) = (ended.result, ended.error, ended.code);
+                (outcome, error) = (ended.result, ended.error);
                 if (outcome == Result.Success && downloadHandler != null && !downloadHandler.Receive(ended.body))
                     (outcome, error) = (Result.DataProcessingError, $"Failed to decompress data for the AssetBundle '{url}'.");
                 return true;
@@ -53,33 +51,27 @@ namespace UnityEngine.Networking
             return new UnityWebRequestAsyncOperation(this);
         }
 
-        async Task<(Result, string, long, byte[])> Download()
+        async Task<(Result, string, byte[])> Download()
         {
             try
             {
-                using (var response = await client.SendAsync(new HttpRequestMessage(new HttpMethod(method), url), cancel.Token))
+                using (var response = await client.SendAsync(new HttpRequestMessage(new HttpMethod(method), url)))
                 {
-                    var body = await response.Content.ReadAsByteArrayAsync(cancel.Token);
+                    var body = await response.Content.ReadAsByteArrayAsync();
                     var code = (long)response.StatusCode;
-                    return response.IsSuccessStatusCode ? (Result.Success, null, code, body)
-                        : (Result.ProtocolError, $"HTTP/{response.Version} {code} {response.ReasonPhrase}", code, body);
+                    return response.IsSuccessStatusCode ? (Result.Success, null, body)
+                        : (Result.ProtocolError, $"HTTP/{response.Version} {code} {response.ReasonPhrase}", body);
                 }
             }
             catch (HttpRequestException e) when (e.HttpRequestError == HttpRequestError.NameResolutionError)
             {
-                return (Result.ConnectionError, "Cannot resolve destination host", 0, null);
-            }
-            catch (OperationCanceledException) when (cancel.IsCancellationRequested)
-            {
-                return (Result.ConnectionError, "Request aborted", 0, null);
+                return (Result.ConnectionError, "Cannot resolve destination host", null);
             }
             catch (Exception)
             {
-                return (Result.ConnectionError, "Cannot connect to destination host", 0, null);
+                return (Result.ConnectionError, "Cannot connect to destination host", null);
             }
         }
-
-        public void Dispose() => cancel.Cancel();
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation

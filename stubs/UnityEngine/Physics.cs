@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
 
     public class Rigidbody : Component
     {
@@ -17,33 +17,18 @@ namespace UnityEngine
         public float angularDamping = 0.05f;
         public float maxAngularVelocity = 7f;
 
-        Vector3 acceleration, velocityChange, angularAcceleration, angularChange;
+        Vector3 acceleration, velocityChange;
         internal Dictionary<Collider, Collision> touching = new Dictionary<Collider, Collision>();
         internal HashSet<Collider> inside = new HashSet<Collider>();
 
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) =>
             Add(ref acceleration, ref velocityChange, force, mode, mass);
-
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) =>
-            Add(ref angularAcceleration, ref angularChange, torque, mode, inertia);
 
         static void Add(ref Vector3 perSecond, ref Vector3 atOnce, Vector3 value, ForceMode mode, float resistance)
         {
             if (mode == ForceMode.Force || mode == ForceMode.Impulse) value /= resistance;
             if (mode == ForceMode.Force || mode == ForceMode.Acceleration) perSecond += value;
             else atOnce += value;
-        }
-
-        /// <summary>A solid sphere's moment of inertia, or a unit cube's without a sphere collider.</summary>
-        float inertia
-        {
-            get
-            {
-                var sphere = GetComponent<SphereCollider>();
-                return sphere != null ? 0.4f * mass * sphere.worldRadius * sphere.worldRadius : mass / 6f;
-            }
         }
 
         /// <summary>Applies gravity, the forces added since the last step and damping to the velocities.</summary>
@@ -53,10 +38,10 @@ namespace UnityEngine
             {
                 if (useGravity) acceleration += Physics.gravity;
                 linearVelocity = (linearVelocity + acceleration * dt + velocityChange) * Mathf.Clamp01(1f - linearDamping * dt);
-                angularVelocity = (angularVelocity + angularAcceleration * dt + angularChange) * Mathf.Clamp01(1f - angularDamping * dt);
+                angularVelocity *= Mathf.Clamp01(1f - angularDamping * dt);
                 ClampSpin();
             }
-            acceleration = velocityChange = angularAcceleration = angularChange = Vector3.zero;
+            acceleration = velocityChange = Vector3.zero;
         }
 
         internal void ClampSpin()
@@ -93,11 +78,9 @@ namespace UnityEngine
 
         public Collider collider { get; }
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
         /// <summary>The other object's velocity relative to this one's, before the contact.</summary>
         public Vector3 relativeVelocity { get; }
         public int contactCount => points.Length;
-        public ContactPoint[] contacts => (ContactPoint[])points.Clone();
         public ContactPoint GetContact(int index) => points[index];
 
         /// <summary>The same contact as the other object sees it.</summary>
@@ -106,23 +89,19 @@ namespace UnityEngine
 
     public struct Ray
     {
-        Vector3 dir;
-
         public Ray(Vector3 origin, Vector3 direction)
         {
             this.origin = origin;
-            dir = direction.normalized;
+            this.direction = direction.normalized;
         }
 
-        public Vector3 origin { get; set; }
-        public Vector3 direction { get => dir; set => dir = value.normalized; }
+        public Vector3 origin { get; }
+        public Vector3 direction { get; }
     }
 
     public struct RaycastHit
     {
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public float distance { get; internal set; }
         public Collider collider { get; internal set; }
     }
 
@@ -172,9 +151,7 @@ namespace UnityEngine
                 if ((layerMask & (1 << collider.gameObject.layer)) == 0 || collider.Distance(origin, out _) < 0f) continue;
                 float distance = collider.Entry(origin, dir, 0f);
                 if (float.IsInfinity(distance) || distance > maxDistance) continue;
-                var point = origin + dir * distance;
-                collider.Distance(point, out var normal);
-                hitInfo = new RaycastHit { point = point, normal = normal, distance = distance, collider = collider };
+                hitInfo = new RaycastHit { point = origin + dir * distance, collider = collider };
                 maxDistance = distance;
                 found = true;
             }

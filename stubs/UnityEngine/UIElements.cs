@@ -1,7 +1,6 @@
 // Stand-in for Unity's UI Toolkit elements: VisualElement, Label, Button, queries, inline styles and events (no layout, no drawing).
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 
 namespace UnityEngine.UIElements
@@ -19,24 +18,13 @@ namespace UnityEngine.UIElements
         public string name { get; set; }
         public IStyle style { get; } = new InlineStyle();
         public VisualElement parent { get; private set; }
-        public int childCount => children.Count;
-        public VisualElement this[int index] => children[index];
-        public Hierarchy hierarchy => new Hierarchy(this);
-        public IEnumerable<VisualElement> Children() => children;
 
         public void Add(VisualElement child)
         {
-            child.RemoveFromHierarchy();
+            child.parent?.children.Remove(child);
             child.parent = this;
             children.Add(child);
         }
-
-        public void Remove(VisualElement child)
-        {
-            if (children.Remove(child)) child.parent = null;
-        }
-
-        public void RemoveFromHierarchy() => parent?.Remove(this);
 
         public void Clear()
         {
@@ -53,7 +41,7 @@ namespace UnityEngine.UIElements
         public bool ClassListContains(string className) => classes.Contains(className);
 
         /// <summary>No layout engine: the size is the inline width and height, in pixels or a percentage of the parent's; a document's root fills the screen.</summary>
-        public Rect contentRect => new Rect(0, 0, Size(style.width, true), Size(style.height, false));
+        public Rect contentRect => new Rect { width = Size(style.width, true), height = Size(style.height, false) };
 
         float Size(StyleLength length, bool horizontal)
         {
@@ -78,7 +66,7 @@ namespace UnityEngine.UIElements
         }
 
         public T Q<T>(string name = null, string className = null) where T : VisualElement => Query<T>(name, className).First();
-        public VisualElement Q(string name = null, string className = null) => Q<VisualElement>(name, className);
+        public VisualElement Q(string name = null) => Q<VisualElement>(name);
         public UQueryBuilder<T> Query<T>(string name = null, string className = null) where T : VisualElement => new UQueryBuilder<T>(this, name, className);
 
         internal IEnumerable<VisualElement> DepthFirst() => new[] { this }.Concat(children.SelectMany(child => child.DepthFirst()));
@@ -123,18 +111,6 @@ namespace UnityEngine.UIElements
         }
 
         internal virtual void DefaultAction(EventBase evt) { }
-
-        public struct Hierarchy
-        {
-            readonly VisualElement owner;
-            internal Hierarchy(VisualElement owner) { this.owner = owner; }
-            public VisualElement parent => owner.parent;
-            public int childCount => owner.childCount;
-            public VisualElement this[int index] => owner[index];
-            public void Add(VisualElement child) => owner.Add(child);
-            public void Clear() => owner.Clear();
-            public IEnumerable<VisualElement> Children() => owner.Children();
-        }
     }
 
     /// <summary>Matches the element itself and its descendants, depth first, by type, name and class.</summary>
@@ -158,7 +134,6 @@ namespace UnityEngine.UIElements
 
         public List<T> ToList() => Matches().ToList();
         public T First() => Matches().FirstOrDefault();
-        public void ForEach(Action<T> action) => ToList().ForEach(action);
     }
 
     public class TemplateContainer : VisualElement { }
@@ -177,9 +152,6 @@ namespace UnityEngine.UIElements
     public class Button : TextElement
     {
         public event Action clicked;
-
-        public Button() { }
-        public Button(Action clickEvent) { clicked += clickEvent; }
 
         /// <summary>A click raises clicked; like Unity's Clickable, the button keeps pointer presses from bubbling past it.</summary>
         internal override void DefaultAction(EventBase evt)
@@ -214,11 +186,11 @@ namespace UnityEngine.UIElements
     public sealed class PointerUpEvent : PointerEventBase<PointerUpEvent> { }
     public sealed class TransitionEndEvent : EventBase<TransitionEndEvent> { }
 
-    public enum StyleKeyword { Undefined, Null, Auto, None, Initial }
+    public enum StyleKeyword { Undefined, Null, Auto }
     public enum DisplayStyle { Flex, None }
     public enum LengthUnit { Pixel, Percent }
 
-    /// <summary>The inline style: a property not set reads as StyleKeyword.Null.</summary>
+    /// <summary>The inline style: a property not set reads as StyleKeyword.Null (the background as no image).</summary>
     public interface IStyle
     {
         StyleEnum<DisplayStyle> display { get; set; }
@@ -238,10 +210,10 @@ namespace UnityEngine.UIElements
         public StyleLength top { get; set; } = StyleKeyword.Null;
         public StyleLength width { get; set; } = StyleKeyword.Null;
         public StyleLength height { get; set; } = StyleKeyword.Null;
-        public StyleBackground backgroundImage { get; set; } = StyleKeyword.Null;
+        public StyleBackground backgroundImage { get; set; }
     }
 
-    public struct StyleEnum<T> : IEquatable<StyleEnum<T>> where T : struct, IConvertible
+    public struct StyleEnum<T> where T : struct, IConvertible
     {
         public T value;
         public StyleKeyword keyword;
@@ -253,13 +225,11 @@ namespace UnityEngine.UIElements
         public static implicit operator StyleEnum<T>(StyleKeyword keyword) => new StyleEnum<T>(keyword);
         public static bool operator ==(StyleEnum<T> a, StyleEnum<T> b) => a.keyword == b.keyword && EqualityComparer<T>.Default.Equals(a.value, b.value);
         public static bool operator !=(StyleEnum<T> a, StyleEnum<T> b) => !(a == b);
-        public bool Equals(StyleEnum<T> other) => this == other;
         public override bool Equals(object obj) => obj is StyleEnum<T> other && this == other;
         public override int GetHashCode() => HashCode.Combine(value, keyword);
-        public override string ToString() => keyword == StyleKeyword.Undefined ? value.ToString() : keyword.ToString();
     }
 
-    public struct StyleFloat : IEquatable<StyleFloat>
+    public struct StyleFloat
     {
         public float value;
         public StyleKeyword keyword;
@@ -271,30 +241,20 @@ namespace UnityEngine.UIElements
         public static implicit operator StyleFloat(StyleKeyword keyword) => new StyleFloat(keyword);
         public static bool operator ==(StyleFloat a, StyleFloat b) => a.keyword == b.keyword && a.value == b.value;
         public static bool operator !=(StyleFloat a, StyleFloat b) => !(a == b);
-        public bool Equals(StyleFloat other) => this == other;
         public override bool Equals(object obj) => obj is StyleFloat other && this == other;
         public override int GetHashCode() => HashCode.Combine(value, keyword);
-        public override string ToString() => keyword == StyleKeyword.Undefined ? value.ToString(CultureInfo.InvariantCulture) : keyword.ToString();
     }
 
-    public struct Length : IEquatable<Length>
+    public struct Length
     {
         public float value;
         public LengthUnit unit;
 
         public Length(float value, LengthUnit unit = LengthUnit.Pixel) { this.value = value; this.unit = unit; }
         public static Length Percent(float value) => new Length(value, LengthUnit.Percent);
-
-        public static implicit operator Length(float value) => new Length(value);
-        public static bool operator ==(Length a, Length b) => a.value == b.value && a.unit == b.unit;
-        public static bool operator !=(Length a, Length b) => !(a == b);
-        public bool Equals(Length other) => this == other;
-        public override bool Equals(object obj) => obj is Length other && this == other;
-        public override int GetHashCode() => HashCode.Combine(value, unit);
-        public override string ToString() => value.ToString(CultureInfo.InvariantCulture) + (unit == LengthUnit.Percent ? "%" : "px");
     }
 
-    public struct StyleLength : IEquatable<StyleLength>
+    public struct StyleLength
     {
         public Length value;
         public StyleKeyword keyword;
@@ -306,12 +266,6 @@ namespace UnityEngine.UIElements
         public static implicit operator StyleLength(float v) => new StyleLength(v);
         public static implicit operator StyleLength(Length v) => new StyleLength(v);
         public static implicit operator StyleLength(StyleKeyword keyword) => new StyleLength(keyword);
-        public static bool operator ==(StyleLength a, StyleLength b) => a.keyword == b.keyword && a.value == b.value;
-        public static bool operator !=(StyleLength a, StyleLength b) => !(a == b);
-        public bool Equals(StyleLength other) => this == other;
-        public override bool Equals(object obj) => obj is StyleLength other && this == other;
-        public override int GetHashCode() => HashCode.Combine(value, keyword);
-        public override string ToString() => keyword == StyleKeyword.Undefined ? value.ToString() : keyword.ToString();
     }
 
     public struct Background
@@ -323,12 +277,7 @@ namespace UnityEngine.UIElements
     public struct StyleBackground
     {
         public Background value;
-        public StyleKeyword keyword;
 
-        public StyleBackground(Background v) { value = v; keyword = StyleKeyword.Undefined; }
-        public StyleBackground(StyleKeyword keyword) { value = default; this.keyword = keyword; }
-
-        public static implicit operator StyleBackground(Background v) => new StyleBackground(v);
-        public static implicit operator StyleBackground(StyleKeyword keyword) => new StyleBackground(keyword);
+        public StyleBackground(Background v) { value = v; }
     }
 }
