@@ -100,7 +100,7 @@ public class HostJobTests
     }
 
     [Fact]
-    public void ExitShowsTheExitScreenTellsTheParentAndQuits()
+    public async Task ExitShowsTheExitScreenTellsTheParentAndQuits()
     {
         using var host = new Host();
         host.Setup(GameModes.Range, "range.bundle");
@@ -108,7 +108,8 @@ public class HostJobTests
         StandIn.Click(host.Panel.Q<Button>("exitButton"));
         Assert.Equal("EXITING", Root(host.game.uiLoadingScreen).Q<Label>("loadingText").text);
         Assert.Equal("{\"type\":\"action\",\"action\":\"exit\"}", host.Next("action"));
-        Assert.True(Task.Run(StandIn.RunRealTime).Wait(5000));
+        var run = Task.Run(StandIn.RunRealTime);
+        Assert.Same(run, await Task.WhenAny(run, Task.Delay(5000)));
     }
 
     [Fact]
