@@ -19,15 +19,6 @@ public class IpcServerTests
             new StreamReader(stream, Encoding.UTF8));
     }
 
-    static void FrameUntil(Func<bool> done)
-    {
-        for (int i = 0; i < 500 && !done(); i++)
-        {
-            StandIn.Frame();
-            Thread.Sleep(5);
-        }
-    }
-
     [Fact]
     public void MessagesReachTheirCallbacksInOrderOnTheMainThread()
     {
@@ -48,7 +39,7 @@ public class IpcServerTests
             w.WriteLine("{\"type\":\"control\",\"control\":{\"command\":4,\"state\":2}}");
             Thread.Sleep(200);
             Assert.Empty(got); // only a frame hands them over
-            FrameUntil(() => got.Count >= 3);
+            Host.RealTimeUntil(() => got.Count >= 3);
         }
         Assert.Equal(new[] { "setup range.bundle 2 Ann", "shot 150.5 -3", "control ClubUp Pressed" }, got);
         Assert.False(offMain);
@@ -88,7 +79,7 @@ public class IpcServerTests
             w.WriteLine("this is not json");
             w.WriteLine("{\"type\":\"teleport\"}");
             w.WriteLine("{\"type\":\"shot\",\"shot\":{\"ballSpeed\":99}}");
-            FrameUntil(() => shot != null);
+            Host.RealTimeUntil(() => shot != null);
         }
         Assert.Equal(99f, shot.ballSpeed);
         Assert.Equal(2, errors.Count);
