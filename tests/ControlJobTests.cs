@@ -74,16 +74,21 @@ public class ControlJobTests
         Assert.True(Host.Shown(mainMenu) && mainMenu.style.opacity == 1);
         StandIn.Click(host.Panel.Q<Button>("scorecardButton"));
         Assert.True(Host.Shown(host.game.uiScoreCard.GetComponent<UIDocument>().rootVisualElement.Q("scoreCard")));
-        StandIn.SendEvent<TransitionEndEvent>(mainMenu);
+        StandIn.Run(0.1f);
+        Assert.True(Host.Shown(mainMenu));
+        StandIn.Run(0.2f);
         Assert.False(Host.Shown(mainMenu));
+        Assert.False(StandIn.Click(host.Panel.Q<Button>("exitButton")));
+        StandIn.Click(host.Panel.Q<Button>("zentavexButton"));
+        Assert.True(Host.Shown(mainMenu));
 
         StandIn.Click(host.Panel.Q<Button>("activePlayerClubLabel"));
         var items = host.Panel.Q("clubSelectMenuItems").Query<Button>("menuTemplateButton").ToList();
         Assert.Equal(new[] { "DR", "7I", "PW", "Putter" }, items.Select(b => b.text));
         StandIn.Click(items[2]);
-        StandIn.Frame();
+        StandIn.Run(0.3f);
         Assert.Equal("PW", host.Text("activePlayerClubLabel"));
-        Assert.Equal(0, host.Panel.Q("clubSelectMenu").style.opacity);
+        Assert.False(Host.Shown(host.Panel.Q("clubSelectMenu")));
 
         Screen.width = 1080;
         Screen.height = 1920;

@@ -47,7 +47,7 @@ namespace UnityEngine.UIElements
         }
     }
 
-    /// <summary>A parsed UXML view: ui:VisualElement, ui:Label and ui:Button with name, class, text and an inline style.</summary>
+    /// <summary>A parsed UXML view: ui:VisualElement, ui:Label and ui:Button with name, class, text and an inline style (and an opacity transition).</summary>
     public class VisualTreeAsset : ScriptableObject
     {
         XElement uxml;
@@ -96,13 +96,16 @@ namespace UnityEngine.UIElements
             foreach (var className in ((string)source.Attribute("class") ?? "").Split(' ', System.StringSplitOptions.RemoveEmptyEntries))
                 element.AddToClassList(className);
             if (element is TextElement textElement) textElement.text = (string)source.Attribute("text") ?? "";
-            ApplyStyle(element.style, (string)source.Attribute("style") ?? "");
+            ApplyStyle(element, (string)source.Attribute("style") ?? "");
             parent.Add(element);
             foreach (var child in source.Elements()) Create(child, element);
         }
 
-        static void ApplyStyle(IStyle style, string inline)
+        // A "transition: opacity 0.2s" takes effect once the whole style is applied, so the view's own opacity sends no TransitionEndEvent.
+        static void ApplyStyle(VisualElement element, string inline)
         {
+            var style = element.style;
+            float opacityTransition = 0;
             foreach (var declaration in inline.Split(';'))
             {
                 var parts = declaration.Split(':', 2);
@@ -116,8 +119,13 @@ namespace UnityEngine.UIElements
                     case "top": style.top = ParseLength(value); break;
                     case "width": style.width = ParseLength(value); break;
                     case "height": style.height = ParseLength(value); break;
+                    case "transition":
+                        var transition = value.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
+                        if (transition.Length == 2 && transition[0] == "opacity") opacityTransition = Number(transition[1].TrimEnd('s'));
+                        break;
                 }
             }
+            element.opacityTransition = opacityTransition;
         }
 
         static float Number(string text) => float.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);

@@ -14,9 +14,13 @@ namespace UnityEngine.UIElements
         readonly List<string> classes = new List<string>();
         readonly List<(Type type, Action<EventBase> call)> callbacks = new List<(Type, Action<EventBase>)>();
         internal UIDocument document; // set on a UIDocument's root element
+        internal float opacityTransition; // seconds, from the inline style's `transition: opacity <duration>`; 0 for none
+        int opacityChanges;
+
+        public VisualElement() { style = new InlineStyle(this); }
 
         public string name { get; set; }
-        public IStyle style { get; } = new InlineStyle();
+        public IStyle style { get; }
         public VisualElement parent { get; private set; }
 
         public void Add(VisualElement child)
@@ -111,6 +115,21 @@ namespace UnityEngine.UIElements
         }
 
         internal virtual void DefaultAction(EventBase evt) { }
+
+        /// <summary>Under an opacity transition, a TransitionEndEvent is sent once its duration has passed in frame time; a newer change replaces it.</summary>
+        internal void OpacityChanged()
+        {
+            if (opacityTransition <= 0) return;
+            int change = ++opacityChanges;
+            float endsAt = Time.time + opacityTransition;
+            void Wait() => World.nextFrame.Add(() =>
+            {
+                if (change != opacityChanges) return;
+                if (Time.time < endsAt) Wait();
+                else Dispatch(new TransitionEndEvent());
+            });
+            Wait();
+        }
     }
 
     /// <summary>Matches the element itself and its descendants, depth first, by type, name and class.</summary>
@@ -204,8 +223,24 @@ namespace UnityEngine.UIElements
 
     sealed class InlineStyle : IStyle
     {
+        readonly VisualElement owner;
+        StyleFloat opacityValue = StyleKeyword.Null;
+
+        public InlineStyle(VisualElement owner) { this.owner = owner; }
+
         public StyleEnum<DisplayStyle> display { get; set; } = StyleKeyword.Null;
-        public StyleFloat opacity { get; set; } = StyleKeyword.Null;
+
+        public StyleFloat opacity
+        {
+            get => opacityValue;
+            set
+            {
+                if (value == opacityValue) return;
+                opacityValue = value;
+                owner.OpacityChanged();
+            }
+        }
+
         public StyleLength left { get; set; } = StyleKeyword.Null;
         public StyleLength top { get; set; } = StyleKeyword.Null;
         public StyleLength width { get; set; } = StyleKeyword.Null;
