@@ -19,9 +19,7 @@ public class BallPhysics : MonoBehaviour
     private float airDensity = SeaLevelAirDensity;
     private BallAerodynamics aerodynamics;
     private bool inFlight;
-    private bool hasLanded;
     private bool isGrounded;
-    private string landingSurface = CourseSurface.Unknown;
 
     private Rigidbody rb;
     private BallObject ball;
@@ -88,9 +86,7 @@ public class BallPhysics : MonoBehaviour
         aerodynamics = new BallAerodynamics(ballSpeed, spinSpeed, verticalLaunchAngle, LiftCoefficient(spinFactor), DragCoefficient(spinFactor), SpinDecayRate);
 
         inFlight = true;
-        hasLanded = false;
         isGrounded = false;
-        landingSurface = CourseSurface.Unknown;
         rb.mass = BallMass;
         rb.linearVelocity = direction * ballSpeed;
         rb.angularVelocity = spinDirection * (spinSpeed * RpmToRadiansPerSecond);
@@ -105,7 +101,7 @@ public class BallPhysics : MonoBehaviour
     /// <param name="surface">A CourseSurface value</param>
     public void ApplyBouncePhysics(Collision collision, string surface)
     {
-        Land(surface);
+        Land();
 
         // Kept share of the run along the ground and of the rebound, and the speed (m/s) each
         // 1000 rpm of backspin takes off the run.
@@ -143,7 +139,7 @@ public class BallPhysics : MonoBehaviour
         {
             ApplyAerodynamics();
         }
-        else if (hasLanded && isGrounded)
+        else if (isGrounded)
         {
             ApplyRollingResistance();
         }
@@ -182,7 +178,7 @@ public class BallPhysics : MonoBehaviour
     /// </summary>
     private void ApplyRollingResistance()
     {
-        string surface = ball != null ? ball.currentSurface : landingSurface;
+        string surface = ball.currentSurface;
         Vector3 velocity = rb.linearVelocity;
         Vector3 run = new Vector3(velocity.x, 0f, velocity.z);
         float speed = run.magnitude;
@@ -253,13 +249,10 @@ public class BallPhysics : MonoBehaviour
     /// <summary>
     /// Ends the flight at the first contact with the ground.
     /// </summary>
-    /// <param name="surface">A CourseSurface value</param>
-    private void Land(string surface)
+    private void Land()
     {
         inFlight = false;
-        hasLanded = true;
         isGrounded = true;
-        landingSurface = surface;
     }
 
     /// <summary>
@@ -268,12 +261,10 @@ public class BallPhysics : MonoBehaviour
     /// <param name="collision"></param>
     private void OnCollisionEnter(Collision collision)
     {
-        if (aerodynamics == null) return;
-        if (inFlight)
+        if (aerodynamics != null)
         {
-            Land(ball != null ? ball.currentSurface : CourseSurface.Unknown);
+            Land();
         }
-        isGrounded = true;
     }
 
     /// <summary>
