@@ -173,7 +173,8 @@ public class ControlJobTests
             Assert.Equal((new Vector3(0, 0, z), 2), (hole.transform.position, hole.transform.childCount));
         }
         host.Send("shot", "shot", Host.ShotJson(55, 23, spin: 8000));
-        host.Next("result");
+        // In frame time, not at the result line's arrival: the ball goes back to the tee 3 s after the shot ends.
+        Host.RunUntil(() => host.game.golfBall.shotEnded, "shot end");
         StandIn.Frame();
         var target = GameObject.Find("green_1").GetComponent<ReactiveTarget>();
         float distance = Vector3.Distance(host.game.golfBall.transform.position, target.centerPoint);

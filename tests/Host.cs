@@ -77,17 +77,29 @@ sealed class Host : IDisposable
         Next("status");
     }
 
-    /// <summary>Runs frames until the parent program receives a line of that type, and returns it.</summary>
-    public string Next(string type, float seconds = 40)
+    /// <summary>Runs frames, giving the IPC threads a moment every 8, until the condition holds.</summary>
+    public static void RunUntil(Func<bool> done, string waitingFor, float seconds = 40)
     {
         for (int frame = 0; frame < seconds * 60; frame++)
         {
-            while (lines.TryTake(out var line))
-                if (line.Contains($"\"type\":\"{type}\"")) return line;
+            if (done()) return;
             StandIn.Frame();
             if (frame % 8 == 0) Thread.Sleep(1);
         }
-        throw new TimeoutException($"no {type} line");
+        throw new TimeoutException($"no {waitingFor}");
+    }
+
+    /// <summary>Runs frames until the parent program receives a line of that type, and returns it.</summary>
+    public string Next(string type, float seconds = 40)
+    {
+        string found = null;
+        RunUntil(() =>
+        {
+            while (found == null && lines.TryTake(out var line))
+                if (line.Contains($"\"type\":\"{type}\"")) found = line;
+            return found != null;
+        }, $"{type} line", seconds);
+        return found;
     }
 
     /// <summary>Sends a shot and returns its result line, then runs on until the next shot is set up.</summary>
