@@ -210,13 +210,12 @@ public class GameCamera : MonoBehaviour
                 if (tilt > maxTiltApplied)
                 {
                     maxTiltApplied = tilt;
-
-                    Quaternion tiltRot = Quaternion.Euler(initialYAngle - tilt, transform.eulerAngles.y,
-                        transform.eulerAngles.z);
-                    transform.rotation = Quaternion.Slerp(transform.rotation, tiltRot, Time.deltaTime * tiltSpeed);
-                    return;
                 }
             }
+            // Turns toward the greatest tilt every frame, also once it stops growing.
+            Quaternion tiltRot = Quaternion.Euler(initialYAngle - maxTiltApplied, transform.eulerAngles.y,
+                transform.eulerAngles.z);
+            transform.rotation = Quaternion.Slerp(transform.rotation, tiltRot, Time.deltaTime * tiltSpeed);
         }
         else
         {

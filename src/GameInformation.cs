@@ -450,6 +450,9 @@ public class GameInformation : MonoBehaviour
 
 	void OnDisable()
 	{
+		// OnEnable adds these again.
+		root.Q<Button>("zentavexButton").clicked -= HandleMenuClick;
+		activePlayerClub.clicked -= HandleClubSelectClick;
 	}
 
 	void LateUpdate()
@@ -564,8 +567,8 @@ public class GameInformation : MonoBehaviour
 
 		UpdateUnits();
 
-		// Responsive runs after the range-mode check above, so its choice of distanceCard display
-		// is the one that stays.
+		// Responsive runs after the range-mode check above, so a portrait screen hides the
+		// distanceCard in every mode.
 		Responsive();
 	}
 
@@ -773,8 +776,8 @@ public class GameInformation : MonoBehaviour
 				activePlayerName.text = activePlayer.name;
 				AddClubsToMenu();
 			}
+			activePlayerClub.text = activePlayer.clubs[activePlayer.currentClub].name;
 		}
-		activePlayerClub.text = activePlayer.clubs[activePlayer.currentClub].name;
 
 		if (activeGameMode.gameMode == GameModes.Range)
 		{
@@ -933,7 +936,11 @@ public class GameInformation : MonoBehaviour
 			else
 			{
 				mapRenderArea.style.display = DisplayStyle.Flex;
-				distanceCard.style.display = DisplayStyle.Flex;
+				// The range game keeps the distance card hidden, as LateUpdate set it.
+				if (activeGameMode == null || activeGameMode.gameMode != GameModes.RangeGame)
+				{
+					distanceCard.style.display = DisplayStyle.Flex;
+				}
 			}
 
 		}

@@ -227,7 +227,7 @@ public class GameManager : MonoBehaviour
   {
     Debug.Log("Received external message " + message);
     setupData = JsonUtility.FromJson<SetupData>(message);
-    Debug.Log(string.Format("Parsed setup data (gameMode: {0}, players: {1}, mouseMode: {2})", gameMode, setupData.players.Length, setupData.mouseMode));
+    Debug.Log(string.Format("Parsed setup data (gameMode: {0}, players: {1}, mouseMode: {2})", (GameModes)setupData.gameMode, setupData.players.Length, setupData.mouseMode));
     SetupGame();
   }
 
@@ -435,7 +435,7 @@ public class GameManager : MonoBehaviour
   {
     Debug.Log("Loading remote course from: " + bundlePath);
 
-    UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(bundlePath);
+    using UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(bundlePath);
     yield return request.SendWebRequest();
     if (request.result == UnityWebRequest.Result.ConnectionError ||
         request.result == UnityWebRequest.Result.ProtocolError ||
@@ -906,6 +906,12 @@ public class GameManager : MonoBehaviour
       }
     }
 
+
+    // A device with no keyboard attached, such as a phone, has no test keys to read.
+    if (Keyboard.current == null)
+    {
+      return;
+    }
 
     // These are test keys. Their shots still go through EnqueueShot, so the readiness check
     // applies to them too.

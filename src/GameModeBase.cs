@@ -107,6 +107,8 @@ public class GameModeBase
         foreach (Player p in playerList)
         {
             p.currentPosition = currentBallPosition;
+            // No stroke has been taken from the new start, so a mulligan there has nothing to undo.
+            p.lastPosition = currentBallPosition;
         }
     }
 

@@ -224,8 +224,8 @@ public class GameModeCourse : GameModeBase
         }
 
         Player activePlayer = GetActivePlayer();
-        // The pre-move spot becomes lastPosition, which TakeMulligan restores to.
-        activePlayer.lastPosition = activePlayer.currentPosition;
+        // A manual move is no stroke, so it leaves TakeMulligan nothing to undo.
+        activePlayer.lastPosition = newPosition;
         activePlayer.currentPosition = newPosition;
         OnSetupNextShot();
     }
@@ -307,8 +307,8 @@ public class GameModeCourse : GameModeBase
                 }
             }
 
-            // Even if the hit fails, return the offset point as fallback
-            return safeOutwardPoint;
+            // When the pushed-out point isn't on a valid surface, the verified best point is used.
+            return bestDropPoint;
         }
 
         return null;

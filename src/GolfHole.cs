@@ -42,11 +42,11 @@ public class GolfHole : MonoBehaviour
         SceneManager.MoveGameObjectToScene(parentObject, m_Scene);
     }
 
-    // Move the cup to the given position
+    // Move the cup and flagstick to the given position
     public void Recenter(Vector3 centerPosition)
     {
         holePosition = centerPosition;
-        // Only the cup moves. The flagstick stays where Setup placed it.
         golfCup.transform.position = centerPosition;
+        flagStick.transform.position = centerPosition;
     }
 }

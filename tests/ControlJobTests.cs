@@ -141,6 +141,9 @@ public class ControlJobTests
         StandIn.Click(host.Panel.Q("mapRender"), new Vector2(86.5f, 190));
         Assert.Contains("\"playerId\":\"p1\"", host.Next("player"));
         Assert.InRange(Vector3.Distance(new Vector3(0, 0.06f, 190), host.game.golfBall.transform.position), 0, 0.01f);
+        StandIn.PressKey(Key.M);
+        StandIn.Frame();
+        Assert.Equal(0, host.game.activeGameMode.GetActivePlayer().score);
     }
 
     [Fact]

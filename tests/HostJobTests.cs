@@ -47,15 +47,26 @@ public class HostJobTests
     }
 
     [Fact]
-    public void SetupWithoutABundlePathOrWithAMissingFileLoadsNothing()
+    public void SetupWithoutABundlePathOrWithAMissingFileLoadsNothingAndWithoutPlayersOnlyLogsIt()
     {
-        using var host = new Host();
-        host.Send("setup", "setupData", "{\"gameMode\":0}");
-        host.Send("setup", "setupData", Host.SetupJson(GameModes.Range, Host.Bundle("none.bundle")));
-        StandIn.Run(1);
-        Assert.Contains("Error: Missing 'bundlePath' in setupData", host.errors);
-        Assert.Contains("Failed to load AssetBundle from: " + Host.Bundle("none.bundle"), host.errors);
-        Assert.Null(host.game.activeGameMode);
+        using (var host = new Host())
+        {
+            host.Send("setup", "setupData", "{\"gameMode\":0}");
+            host.Send("setup", "setupData", Host.SetupJson(GameModes.Range, Host.Bundle("none.bundle")));
+            StandIn.Run(1);
+            Assert.Contains("Error: Missing 'bundlePath' in setupData", host.errors);
+            Assert.Contains("Failed to load AssetBundle from: " + Host.Bundle("none.bundle"), host.errors);
+            Assert.Null(host.game.activeGameMode);
+        }
+        using (var host = new Host())
+        {
+            host.Send("setup", "setupData", Host.SetupJson(GameModes.Range, Host.Bundle("range.bundle"), players: 0));
+            Host.RealTimeUntil(() => host.game.activeGameMode != null);
+            Assert.Contains("Missing players in setupData!", host.errors);
+            host.errors.Clear();
+            StandIn.Run(1);
+            Assert.Empty(host.errors);
+        }
     }
 
     [Fact]
@@ -88,6 +99,7 @@ public class HostJobTests
     public void MobileBridgeSetsUpShootsAndShowsTheLaunchStatus()
     {
         using var host = new Host(RuntimePlatform.Android);
+        StandIn.keyboardAttached = false;
         host.game.gameObject.SendMessage("ExternalSetup", Host.SetupJson(GameModes.Range, Host.Bundle("range.bundle")));
         StandIn.Run(1);
         Assert.Single(BridgeMessages("status"));

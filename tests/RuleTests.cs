@@ -109,6 +109,8 @@ public class RuleTests
         var mode = host.game.activeGameMode;
         var player = mode.GetActivePlayer();
         var tee = player.currentPosition;
+        mode.TakeMulligan();
+        Assert.Equal((0, tee), (player.score, player.currentPosition));
         EndShot(host, new Vector3(0, 0, 200), CourseSurface.Fairway);
         mode.TakeMulligan();
         Assert.Equal((0, tee), (player.score, player.currentPosition));

@@ -14,7 +14,7 @@ namespace UnityEngine.InputSystem
         readonly Dictionary<Key, KeyControl> keys = Enum.GetValues(typeof(Key)).Cast<Key>().Skip(1).ToDictionary(k => k, k => new KeyControl());
         readonly List<(Key key, bool down)> queued = new List<(Key, bool)>();
 
-        public static Keyboard current => keyboard;
+        public static Keyboard current => StandIn.keyboardAttached ? keyboard : null;
         public KeyControl this[Key key] => keys[key];
         public KeyControl spaceKey => keys[Key.Space];
         public KeyControl digit1Key => keys[Key.Digit1];
@@ -101,7 +101,7 @@ namespace UnityEngine.InputSystem
             var best = Vector2.zero;
             foreach (var parts in composites)
             {
-                bool Held(string part) => parts.Any(p => string.Equals(p.part, part, StringComparison.OrdinalIgnoreCase) && Keyboard.current[p.key].isPressed);
+                bool Held(string part) => parts.Any(p => string.Equals(p.part, part, StringComparison.OrdinalIgnoreCase) && Keyboard.current?[p.key].isPressed == true);
                 var v = new Vector2((Held("Right") ? 1 : 0) - (Held("Left") ? 1 : 0), (Held("Up") ? 1 : 0) - (Held("Down") ? 1 : 0));
                 if (v.x != 0 && v.y != 0) v = v / v.magnitude;
                 if (v.sqrMagnitude > best.sqrMagnitude) best = v;

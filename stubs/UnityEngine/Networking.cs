@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
@@ -42,6 +42,9 @@ namespace UnityEngine.Networking
                 return true;
             }
         }
+
+        /// <summary>Releases the download handler and what it holds.</summary>
+        public void Dispose() => downloadHandler = null;
 
         /// <summary>Starts the download; the operation is done when it ends.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()

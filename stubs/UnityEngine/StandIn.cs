@@ -9,6 +9,8 @@ namespace UnityEngine
     {
         public static RuntimePlatform platform = RuntimePlatform.WindowsPlayer;
         public static bool isEditor;
+        /// <summary>False plays a device with no keyboard, such as a phone: Keyboard.current is null.</summary>
+        public static bool keyboardAttached = true;
 
         /// <summary>The AndroidJavaClass calls made: the class and method, and the arguments.</summary>
         public static readonly List<(string method, object[] args)> androidCalls = new List<(string, object[])>();
@@ -60,6 +62,7 @@ namespace UnityEngine
             Physics.Reset();
             platform = RuntimePlatform.WindowsPlayer;
             isEditor = false;
+            keyboardAttached = true;
             Screen.width = 1920;
             Screen.height = 1080;
             androidCalls.Clear();
