@@ -129,11 +129,9 @@ public class GameCamera : MonoBehaviour
         if (aimStick != null)
         {
             float distance = Vector3.Distance(aimStick.transform.position, transform.position);
-            var scale = aimScale;
-            Vector3 normalScale = Vector3.one * scale;
+            Vector3 normalScale = Vector3.one * aimScale;
             float halfFov = camera.fieldOfView * 0.5f * Mathf.Deg2Rad;
             float visibleHeightAtDistance = 2.0f * distance * Mathf.Tan(halfFov);
-            var degToRad = Mathf.Deg2Rad;
             float pixelSize = visibleHeightAtDistance / Screen.height;
             float scaleFactor = desiredAimHeight / Screen.height;
         }

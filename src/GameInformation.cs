@@ -268,7 +268,7 @@ public class GameInformation : MonoBehaviour
 
 	void OnScoreCardOpen(ClickEvent evt)
 	{
-		Debug.Log($"OnScoreCardOpen");
+		Debug.Log("OnScoreCardOpen");
 		if (onScoreCardOpen != null)
 		{
 			onScoreCardOpen();
@@ -278,7 +278,7 @@ public class GameInformation : MonoBehaviour
 
 	void OnExitClick(ClickEvent evt)
 	{
-		Debug.Log($"ExitClick");
+		Debug.Log("ExitClick");
 
 		if (onGameExit != null)
 		{
@@ -537,7 +537,7 @@ public class GameInformation : MonoBehaviour
 				heightValue.text = height.ToString("F1");
 				lateralValue.text = lateralString;
 			}
-			else if (golfBall != null)
+			else
 			{
 				// Aim and hole distances are recomputed only while no shot is in flight, so during
 				// a shot they keep their last values. Pointer sensitivity and the map labels use
@@ -912,7 +912,7 @@ public class GameInformation : MonoBehaviour
 			launchStatusIndicator.AddToClassList("ready");
 			launchStatusText.text = "Ready";
 		}
-		else if (status.connected == true)
+		else if (status.connected)
 		{
 			launchStatusIndicator.AddToClassList("connected");
 			launchStatusText.text = "Detecting";
@@ -924,7 +924,7 @@ public class GameInformation : MonoBehaviour
 		float width = Screen.width;
 		float height = Screen.height;
 
-		float ratio = Screen.width / Screen.height;
+		float ratio = width / height;
 
 		if (mapRenderArea != null)
 		{

@@ -279,8 +279,8 @@ public class GameManager : MonoBehaviour
     if (setupData.cameraOffset != null)
     {
       Debug.Log(string.Format("Using cameraOffset {0}", setupData.cameraOffset));
-      // cameraOffset is nullable. Without it, the camera keeps its inspector offset.
-      gameCamera.horizontalOffset = (float)setupData.cameraOffset;
+      // cameraOffset is a plain float, so this always applies: without it the offset is 0.
+      gameCamera.horizontalOffset = setupData.cameraOffset;
     }
   }
 
@@ -291,18 +291,15 @@ public class GameManager : MonoBehaviour
 
     if (gameMode == GameModes.Range)
     {
-      var rangeGameMode = new GameModeRange((GameModes)gameMode, this);
-      activeGameMode = rangeGameMode;
+      activeGameMode = new GameModeRange(gameMode, this);
     }
     else if (gameMode == GameModes.RangeGame)
     {
-      var rangeGameMode = new GameModeRangeGame((GameModes)gameMode, this);
-      activeGameMode = rangeGameMode;
+      activeGameMode = new GameModeRangeGame(gameMode, this);
     }
     else if (gameMode == GameModes.Course)
     {
-      var rangeGameMode = new GameModeCourse((GameModes)gameMode, this);
-      activeGameMode = rangeGameMode;
+      activeGameMode = new GameModeCourse(gameMode, this);
     }
     else
     {
@@ -353,12 +350,13 @@ public class GameManager : MonoBehaviour
       activeGameMode.puttingEnabled = setupData.puttingEnabled;
       if (setupData.shotsPerRound != null)
       {
-        activeGameMode.shotsPerRound = (int)setupData.shotsPerRound;
+        activeGameMode.shotsPerRound = setupData.shotsPerRound;
       }
       if (setupData.elevation != null)
       {
-        this.elevation = (float)setupData.elevation;
-        // Ball physics are recomputed only when a custom elevation is given.
+        this.elevation = setupData.elevation;
+        // elevation is a plain float too, so ball physics are always recomputed, at sea level when
+        // none is given.
         golfBall.ballPhysics.UpdatePhysics(this.elevation);
         Debug.Log(string.Format("Using custom elevation {0}", this.elevation));
       }

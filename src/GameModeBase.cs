@@ -45,8 +45,7 @@ public class GameModeBase
     public GameObject FindObject(string targetGameObjectName)
     {
         // Only root objects of the game scene are searched, and the first name match is returned.
-        Scene m_Scene = gameManager.gameScene;
-        GameObject[] rootObjects = m_Scene.GetRootGameObjects();
+        GameObject[] rootObjects = gameManager.gameScene.GetRootGameObjects();
         foreach (GameObject g in rootObjects)
         {
             if (g.name == targetGameObjectName)

@@ -114,8 +114,7 @@ public class GameModeCourse : GameModeBase
     /// </summary>
     int SelectNextPlayer()
     {
-        int _activePlayerIndex = activePlayerIndex;
-        for (int i = _activePlayerIndex; i < _activePlayerIndex+playerList.Count; i++)
+        for (int i = activePlayerIndex; i < activePlayerIndex+playerList.Count; i++)
         {
             int nextPlayerIndex = i % playerList.Count;
             Debug.Log($"Checking for next player.. index: {nextPlayerIndex}, name: {playerList[nextPlayerIndex].name}, finished: {playerList[nextPlayerIndex].holesFinished[CurrentHoleIndex()]}");
@@ -160,7 +159,7 @@ public class GameModeCourse : GameModeBase
 
         // A water shot never counted a stroke, so there is nothing to subtract. The shot is only
         // set up again.
-        if(gameManager.golfBall.isInWaterHazard == true)
+        if(gameManager.golfBall.isInWaterHazard)
         {
             OnSetupNextShot();
             return;

@@ -72,8 +72,7 @@ public class GameModeRangeGame : GameModeBase
     }
     int SelectNextPlayer()
     {
-        int _activePlayerIndex = activePlayerIndex;
-        for (int i = _activePlayerIndex; i < _activePlayerIndex+playerList.Count; i++)
+        for (int i = activePlayerIndex; i < activePlayerIndex+playerList.Count; i++)
         {
             int nextPlayerIndex = i % playerList.Count;
             Debug.Log($"Checking for next player.. index: {nextPlayerIndex}, name: {playerList[nextPlayerIndex].name}, finished: {playerList[nextPlayerIndex].holesFinished[CurrentHoleIndex()]}");
@@ -90,7 +89,6 @@ public class GameModeRangeGame : GameModeBase
 
     void FinishHole(Player player)
     {
-        int score = player.scorecard[CurrentHoleIndex()];
         player.holesFinished[CurrentHoleIndex()] = 1;
     }
 
@@ -111,7 +109,7 @@ public class GameModeRangeGame : GameModeBase
         {
             const int _MAXPOINTS = 50;
 
-            if(IsOnGreen() == true)
+            if(IsOnGreen())
             {
                 // is on green
                 float dist = Vector3.Distance(gameManager.golfBall.gameObject.transform.position, currentHolePosition);

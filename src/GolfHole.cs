@@ -37,9 +37,8 @@ public class GolfHole : MonoBehaviour
         }
         golfCup.transform.SetParent(parentObject.transform, false);
         parentObject.transform.position = centerPosition;
-        UnityEngine.SceneManagement.Scene m_Scene = gameScene;
         // The parent is moved into the game scene so it lives alongside the rest of the course.
-        SceneManager.MoveGameObjectToScene(parentObject, m_Scene);
+        SceneManager.MoveGameObjectToScene(parentObject, gameScene);
     }
 
     // Move the cup and flagstick to the given position
