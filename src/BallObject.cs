@@ -443,14 +443,14 @@ public class BallObject : MonoBehaviour
         lastYValue = currentYValue;
 
 
-        Vector3 velociy = rb.linearVelocity;
-        Vector3 flatVelocity = new Vector3(velociy.x, 0, velociy.z);
+        Vector3 velocity = rb.linearVelocity;
+        Vector3 flatVelocity = new Vector3(velocity.x, 0, velocity.z);
 
         // Keeps the steepest angle between velocity and the ground plane seen while falling before
         // the first contact; a velocity of 45 degrees below horizontal gives 45.
         if (verticalDirection < 0 && !isLanded)
         {
-            float angle = Vector3.Angle(velociy, flatVelocity);
+            float angle = Vector3.Angle(velocity, flatVelocity);
             descentAngle = Math.Max(angle, descentAngle);
 
         }

@@ -360,7 +360,7 @@ public class GameInformation : MonoBehaviour
 		float absX = Mathf.Abs(deltaX);
 		float absY = Mathf.Abs(deltaY);
 
-		float sensativity = 0.1f;
+		float sensitivity = 0.1f;
 
 		if (activeGameMode != null && golfBall != null)
 		{
@@ -368,12 +368,12 @@ public class GameInformation : MonoBehaviour
 			// to 100 m, 0.005 under 50 m. Example: a 20 px drag at 40 m moves the aim by 0.1.
 			if (distanceMeters < 100)
 			{
-				sensativity = 0.03f;
+				sensitivity = 0.03f;
 			}
 
 			if (distanceMeters < 50)
 			{
-				sensativity = 0.005f;
+				sensitivity = 0.005f;
 			}
 		}
 
@@ -381,7 +381,7 @@ public class GameInformation : MonoBehaviour
 		if (absX > absY)
 		{
 			// Horizontal swipe or pan
-			moveInput.x = deltaX * sensativity;
+			moveInput.x = deltaX * sensitivity;
 		}
 		else
 		{

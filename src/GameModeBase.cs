@@ -415,7 +415,7 @@ public class GameModeBase
         // select a club based on distance away + lie
         float distance = Vector3.Distance(currentBallPosition, currentAimPosition);
         int bestGuess = -1;
-        int defaultDistance = 0;
+        int bestGuessDistance = 0;
         int maxDistance = 0;
         // The loop stops at Length - 1, so the last club (the putter) is never picked by distance.
         for (int i = 0, count = currentPlayer.clubs.Length - 1; i < count; ++i)
@@ -423,7 +423,7 @@ public class GameModeBase
             // The club with id "DR" is considered only on the first shot of a hole.
             if (IsFirstShot() || currentPlayer.clubs[i].id != "DR")
             {
-                float d1 = Mathf.Abs(distance - defaultDistance);
+                float d1 = Mathf.Abs(distance - bestGuessDistance);
                 float d2 = Mathf.Abs(distance - currentPlayer.clubs[i].distance);
                 // The first eligible club is taken unconditionally and later clubs replace it only
                 // when strictly closer. For example, at 150 with clubs of 180 and 150, 180 is
@@ -432,7 +432,7 @@ public class GameModeBase
                 if (bestGuess < 0 || d2 < d1)
                 {
                     bestGuess = i;
-                    defaultDistance = currentPlayer.clubs[i].distance;
+                    bestGuessDistance = currentPlayer.clubs[i].distance;
                 }
                 if (currentPlayer.clubs[i].distance > maxDistance)
                 {

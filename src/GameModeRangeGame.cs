@@ -107,17 +107,17 @@ public class GameModeRangeGame : GameModeBase
         // A ball not yet landed, or landed off the green, scores {0, 0}.
         if (gameManager.golfBall.isLanded)
         {
-            const int _MAXPOINTS = 50;
+            const int MaxPoints = 50;
 
             if(IsOnGreen())
             {
                 // is on green
                 float dist = Vector3.Distance(gameManager.golfBall.gameObject.transform.position, currentHolePosition);
                 // Bands are under 3 m for ×3, 3–6 m for ×2, and 6 m or more for ×1.
-                int holePar = Mathf.Min((int)Mathf.Floor(dist / 3), 2);
-                int parMultiplier = 3 - holePar;
+                int distanceBand = Mathf.Min((int)Mathf.Floor(dist / 3), 2);
+                int parMultiplier = 3 - distanceBand;
                 // For example, 2 m scores round(48)·3 = 144, and 7.4 m scores round(42.6)·1 = 43.
-                result[0] = (int)Mathf.Round(_MAXPOINTS - dist) * parMultiplier;
+                result[0] = (int)Mathf.Round(MaxPoints - dist) * parMultiplier;
                 result[1] = parMultiplier; // par multiplier
             }
         }
